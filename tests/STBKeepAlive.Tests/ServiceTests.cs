@@ -17,9 +17,7 @@ namespace STBKeepAlive.Tests
     [Fact]
     public void TriggerFiresSendTheJobUntilPausedAndAgainWhenContinued()
     {
-      Service svc = new Service();
-      svc.StartService();
-      try
+      Service stopped = WhileRunning(svc =>
       {
         Assert.True(log.WaitFor("[USB-UIRT] x1 0000 0002"));
 
@@ -31,57 +29,39 @@ namespace STBKeepAlive.Tests
 
         svc.ContinueService();
         Assert.True(log.WaitFor("TRIGGER EXECUTE: [Tick-EverySecond]", fires + 1));
-      }
-      finally
-      {
-        svc.StopService();
-      }
-      Assert.False(svc.IsRunning());
+      });
+      Assert.False(stopped.IsRunning());
     }
 
     [Fact]
     public void RepeatWithNothingRunYetSendsTheFirstLoadedJob()
     {
-      Service svc = new Service();
-      svc.StartService();
-      try
+      WhileRunning(svc =>
       {
         svc.ExecuteJob();
         Assert.True(log.WaitFor("[USB-UIRT] x2 0000 0001"));
         // The second job named "Wake" was ignored.
         Assert.Equal(1, log.Count("Ignore DUPLICATE JOB : Wake"));
         Assert.Equal(0, log.Count("0000 0004"));
-      }
-      finally
-      {
-        svc.StopService();
-      }
+      });
     }
 
     [Fact]
     public void ResumeFromSuspendSendsTheJobThatAppSettingsNames()
     {
-      Service svc = new Service();
-      svc.StartService();
-      try
+      WhileRunning(svc =>
       {
         // What the Service Control Manager calls on a power event.
         typeof(Service).GetMethod("OnPowerEvent", BindingFlags.Instance | BindingFlags.NonPublic)
           .Invoke(svc, new object[] { PowerBroadcastStatus.ResumeSuspend });
         Assert.True(log.WaitFor("[USB-UIRT] x1 0000 0003"));
-      }
-      finally
-      {
-        svc.StopService();
-      }
+      });
     }
 
     [Fact]
     public void AFireMoreThanSixtySecondsLateIsSkipped()
     {
-      Service svc = new Service();
-      svc.StartService();
-      try
+      WhileRunning(svc =>
       {
         svc.ExecuteJob(Fire(DateTime.UtcNow.AddSeconds(-90)));
         Assert.Equal(1, log.Count("BEYOND 60 SECONDS"));
@@ -89,11 +69,25 @@ namespace STBKeepAlive.Tests
 
         svc.ExecuteJob(Fire(DateTime.UtcNow.AddSeconds(-30)));
         Assert.True(log.WaitFor("[USB-UIRT] x2 0000 0001"));
+      });
+    }
+
+    /// <summary>
+    /// Starts a Service, runs the test on it and stops it, as console mode does.
+    /// </summary>
+    private static Service WhileRunning(Action<Service> test)
+    {
+      Service svc = new Service();
+      svc.StartService();
+      try
+      {
+        test(svc);
       }
       finally
       {
         svc.StopService();
       }
+      return svc;
     }
 
     private static JobExecutionContext Fire(DateTime scheduledFireTimeUtc)

@@ -101,7 +101,6 @@ namespace Quartz.Impl
     internal static JobExecutionContext Convert(Q3::Quartz.IJobExecutionContext context)
     {
       Trigger trigger = new Trigger(context.Trigger.Key.Name, context.Trigger.Key.Group, null);
-      trigger.Description = context.Trigger.Description;
       trigger.JobName = context.Trigger.JobKey.Name;
       trigger.JobGroup = context.Trigger.JobKey.Group;
       trigger.FireInstanceId = context.FireInstanceId;
