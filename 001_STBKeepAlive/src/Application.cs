@@ -131,8 +131,7 @@ namespace STBKeepAlive
         // Passes quitAfter=true so the service stops itself once the job's commands have been
         // sent; the loop below then ends.
         svc.ExecuteJob(args[1], true);
-        // Polls every 500 ms. If StopService fails partway, isRunning stays true and this loop
-        // keeps going.
+        // Polls every 500 ms; StopService sets isRunning to false even when a step of it fails.
         while (svc.IsRunning())
         {
           Thread.Sleep(500);

@@ -6,6 +6,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using Quartz;
 using Quartz.Impl;
@@ -218,12 +219,9 @@ namespace STBKeepAlive
         }
         sched.Shutdown(false);
         if (log != null) log.Debug("STOPPED SERVICE");
-
-        // Reached only if every step above succeeded; if sched is null or a call throws, isRunning
-        // keeps its value.
-        isRunning = false;
       }
       catch (Exception ex) { if (log != null) log.Error(ex.ToString(), ex); }
+      isRunning = false;
     }
 
     private void LoadSchedule()
@@ -299,6 +297,9 @@ namespace STBKeepAlive
       ExecuteJob(jobName);
     }
 
+    // Synchronized with timerProcess_Elapsed, so a job run while a command is being sent waits
+    // for it, and the queue and timer are only touched by one thread at a time.
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void ExecuteJob(string jobName)
     {
       try
@@ -346,6 +347,7 @@ namespace STBKeepAlive
       }
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private void timerProcess_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
       // Stopped first so the handler is not re-entered while the external program runs; it is
@@ -394,6 +396,7 @@ namespace STBKeepAlive
           else
             log.Error(String.Format("IR COMMAND TRANSMISSION FAILED @ {0}", proc.ExitTime.ToLongTimeString()));
         }
+        proc.Dispose();
       }
       catch (Exception ex)
       {

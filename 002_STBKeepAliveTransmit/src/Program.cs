@@ -23,9 +23,8 @@ namespace STBKeepAlive.Transmit {
 
                 if (args.Length == 2) {
                     string strCount = args[0];
-                    // On a failed parse, TryParse sets count to 0 rather than leaving the default
-                    // of 1.
-                    int.TryParse(strCount, out count);
+                    // A count that is not a number throws, and Main exits with -1.
+                    count = int.Parse(strCount);
 
                     irDataInPronto = args[1];
                 }
@@ -55,9 +54,8 @@ namespace STBKeepAlive.Transmit {
                 usbuirtController.Dispose();
                 usbuirtController = null;
 
-                // Reached with exit code 0 both after completion and after the five-second
-                // timeout.
-                Environment.Exit(0);
+                // Exit code 0 after completion, -2 when the five-second wait ran out first.
+                Environment.Exit(exitProgram ? 0 : -2);
             } catch (Exception exceptionObj) {
                 Console.Error.WriteLine("[STBKeepAlive.Transmit] TRANSMISSION TO USBUIRT FAILED.");
                 Console.Error.WriteLine("[STBKeepAlive.Transmit] ERROR: " + exceptionObj.ToString());

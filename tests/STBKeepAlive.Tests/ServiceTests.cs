@@ -47,6 +47,20 @@ namespace STBKeepAlive.Tests
     }
 
     [Fact]
+    public void AJobRunWhileACommandIsSentWaitsForIt()
+    {
+      WhileRunning(svc =>
+      {
+        svc.ExecuteJob("Wake");
+        Assert.True(log.WaitFor("EXECUTE CMD: Name=[Power]"));
+        svc.ExecuteJob("Resume");
+        Assert.True(log.WaitFor("EXECUTE CMD: Name=[Guide]"));
+        Assert.Equal(1, log.Count("[USB-UIRT] x2 0000 0001"));
+        Assert.True(log.WaitFor("[USB-UIRT] x1 0000 0003"));
+      });
+    }
+
+    [Fact]
     public void ResumeFromSuspendSendsTheJobThatAppSettingsNames()
     {
       WhileRunning(svc =>
