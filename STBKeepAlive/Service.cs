@@ -382,14 +382,13 @@ namespace STBKeepAlive
         }
         if (log != null)
         {
-          // The names are swapped: stdout is logged as a warning and stderr as an error.
-          string error_out = proc.StandardOutput.ReadToEnd();
-          if (error_out.Length > 0)
-            log.Warn(error_out);
-
-          string std_out = proc.StandardError.ReadToEnd();
+          string std_out = proc.StandardOutput.ReadToEnd();
           if (std_out.Length > 0)
-            log.Error(std_out);
+            log.Warn(std_out);
+
+          string error_out = proc.StandardError.ReadToEnd();
+          if (error_out.Length > 0)
+            log.Error(error_out);
           
           if (proc.ExitCode == 0)
             log.Info(String.Format("IR COMMAND TRANSMITTED SUCCESSFULLY @ {0}", proc.ExitTime.ToLongTimeString()));
