@@ -22,9 +22,8 @@ namespace STBKeepAlive.Transmit {
                 }
 
                 if (args.Length == 2) {
-                    string strCount = args[0];
                     // A count that is not a number throws, and Main exits with -1.
-                    count = int.Parse(strCount);
+                    count = int.Parse(args[0]);
 
                     irDataInPronto = args[1];
                 }
@@ -44,7 +43,7 @@ namespace STBKeepAlive.Transmit {
                     count,
                     TimeSpan.Zero);
 
-                // 1000ms * 5 times AKA 5 seconds until the while loop sees exitProgram as true
+                // 1000ms * 5 times AKA 5 seconds until the loop sees exitProgram as true
                 for (int elapsedSeconds = 0; !exitProgram && elapsedSeconds < 5; elapsedSeconds++) {
                     // Checks once a second, so completion is noticed up to a second late; after
                     // five checks Main gives up waiting.
@@ -52,7 +51,6 @@ namespace STBKeepAlive.Transmit {
                 }
 
                 usbuirtController.Dispose();
-                usbuirtController = null;
 
                 // Exit code 0 after completion, -2 when the five-second wait ran out first.
                 Environment.Exit(exitProgram ? 0 : -2);
@@ -70,11 +68,10 @@ namespace STBKeepAlive.Transmit {
                 // Exit code -3 marks a failure reported by the transmit itself, while -1 marks an
                 // exception thrown in Main.
                 Environment.Exit(-3);
-                exitProgram = true;
             } else {
                 Console.WriteLine("[STBKeepAlive.Transmit] TRANSMISSION TO USBUIRT COMPLETE.");
             }
-            // Set on success as well, so the wait loop stops early.
+            // Set on success, so the wait loop stops early.
             exitProgram = true;
         }
     }
