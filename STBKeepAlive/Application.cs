@@ -222,7 +222,7 @@ namespace STBKeepAlive
         Console.ForegroundColor = ConsoleColor.White;
         Console.BackgroundColor = ConsoleColor.Black;
       }
-      catch (Exception ex) { Console.WriteLine(ex.ToString(), ex); }
+      catch (Exception ex) { Console.WriteLine(ex.ToString()); }
     }
 
   }

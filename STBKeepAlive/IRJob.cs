@@ -64,7 +64,7 @@ namespace STBKeepAlive
         JobDetail job = new JobDetail(this.Name, "IRJobs", typeof(IREventJob));
         // The replace flag is true, so a job with the same name replaces the stored one.
         scheduler.AddJob(job, true);
-        if (log != null) log.Info(String.Format("(*) Added Quartz Job: " + job.Name));
+        if (log != null) log.Info("(*) Added Quartz Job: " + job.Name);
 
         foreach (IRTrigger trigger in this.Triggers)
         {
@@ -82,17 +82,17 @@ namespace STBKeepAlive
               // A repeat count of -1 means repeat forever. The first fire is set one interval from
               // now, e.g. 30 s, instead of immediately.
               t = TriggerUtils.MakeSecondlyTrigger(this.Name + "-" + trigger.Name, trigger.Second, -1);
-              t.StartTimeUtc = (DateTime.UtcNow.AddSeconds(trigger.Second));    
+              t.StartTimeUtc = DateTime.UtcNow.AddSeconds(trigger.Second);    
               t.Description = String.Format("Every [{0}] seconds", trigger.Second);
               break;
             case EventTriggerType.Minutely:
               t = TriggerUtils.MakeMinutelyTrigger(this.Name + "-" + trigger.Name, trigger.Minute, -1);
-              t.StartTimeUtc = (DateTime.UtcNow.AddMinutes(trigger.Minute));
+              t.StartTimeUtc = DateTime.UtcNow.AddMinutes(trigger.Minute);
               t.Description = String.Format("Every [{0}] minutes", trigger.Minute);
               break;
             case EventTriggerType.Hourly:
               t = TriggerUtils.MakeHourlyTrigger(this.Name + "-" + trigger.Name, trigger.Hour, -1);
-              t.StartTimeUtc = (DateTime.UtcNow.AddHours(trigger.Hour));
+              t.StartTimeUtc = DateTime.UtcNow.AddHours(trigger.Hour);
               t.Description = String.Format("Every [{0}] hours", trigger.Hour);
               break;
             case EventTriggerType.Daily:
@@ -143,7 +143,8 @@ namespace STBKeepAlive
       catch (Exception ex)
       {
         Common.Logging.ILog log = Common.Logging.LogManager.GetLogger(typeof(IRJob));
-        log.Error(ex.ToString(), ex);      }
+        log.Error(ex.ToString(), ex);
+      }
 
     }
     

@@ -321,7 +321,7 @@ namespace STBKeepAlive
               // Delay is the wait before this command is sent, not the gap after it.
               this.timerProcess.Interval = pending.Delay;
               this.timerProcess.Start();
-              if (log != null) log.Info(String.Format("IR PROCESSING TIMER STARTED."));
+              if (log != null) log.Info("IR PROCESSING TIMER STARTED.");
             }
           }          
         }
@@ -415,7 +415,7 @@ namespace STBKeepAlive
       }
       else
       {        
-        if (log != null) log.Info(String.Format("IR PROCESSING TIMER STOPPED."));
+        if (log != null) log.Info("IR PROCESSING TIMER STOPPED.");
         this.timerProcess.Stop();
         if (this.quitAfterJobExecute)
         {
