@@ -7,8 +7,8 @@ namespace STBKeepAlive
     public class IRJobFactory
     {
         /// <summary>
-        /// Returns null only when reading the section throws; a missing section also gives null
-        /// from GetSection.
+        /// Returns null when reading the section throws, and when the section is missing, as
+        /// GetSection then gives null.
         /// </summary>
         public static IRJob[] GetEvents()
         {

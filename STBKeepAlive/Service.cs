@@ -171,8 +171,8 @@ namespace STBKeepAlive
       try
       {
         log = Common.Logging.LogManager.GetLogger(typeof(Service));
-        // Subscribed on each call, so starting the same instance twice would send each command
-        // twice per tick.
+        // Subscribed on each call, so starting the same instance twice would run the handler twice
+        // per tick.
         timerProcess.Elapsed += new System.Timers.ElapsedEventHandler(timerProcess_Elapsed);
         if (log != null) log.Debug("START SERVICE");
 
@@ -288,8 +288,8 @@ namespace STBKeepAlive
     }
 
     /// <summary>
-    /// Must be called before ExecuteJob(string), because the flag decides what happens on an
-    /// unknown job or when the queue empties.
+    /// Sets the flag before calling ExecuteJob(string), because the flag decides what happens on
+    /// an unknown job or when the queue empties.
     /// </summary>
     public void ExecuteJob(string jobName, bool quitAfter)
     {
